@@ -156,7 +156,7 @@ namespace XCD_Compiler
 				{
 					Left.Expr = '(' + Left.Expr + ')';
 				}
-				if (Right.Rank < Left2.Rank)
+				if (Right.Rank <= Left2.Rank)
 				{
 					Right.Expr = '(' + Right.Expr + ')';
 				}

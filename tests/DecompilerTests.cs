@@ -40,8 +40,9 @@ namespace XCD_Compiler.Tests
 		[Fact]
 		public void ParenthesesFollowPrecedence()
 		{
-			Assert.Equal("X = (X+Y)*V1\r\nX = X-Y-V1\r\n", Run(new float[0],
+			Assert.Equal("X = (X+Y)*V1\r\nX = X-(Y-V1)\r\nX = X-Y-V1\r\n", Run(new float[0],
 				PushVar, 0, PushVar, 1, OpAdd, PushUserVar, 1, OpMul, PopVar, 0,
+				PushVar, 0, PushVar, 1, PushUserVar, 1, OpSub, OpSub, PopVar, 0,
 				PushVar, 0, PushVar, 1, OpSub, PushUserVar, 1, OpSub, PopVar, 0));
 		}
 
