@@ -181,7 +181,7 @@ namespace XCD_Compiler
 
 		private static string Indentation() { return new string(' ', 3 * Indent); }
 
-		public static string Decompile1()
+		public static string DecompileBlock()
 		{
 			string S = "";
 			string T = "";
@@ -229,14 +229,14 @@ namespace XCD_Compiler
 						cC++;
 						Indent++;
 						cS++;
-						T += Decompile1();
+						T += DecompileBlock();
 						Indent--;
 						if (Code[cC-2]==(byte)Compiler.IMC.IfElse)
 						{
 							T += Indentation() + "else\r\n";
 							Indent++;
 							cS++;
-							T += Decompile1();
+							T += DecompileBlock();
 							Indent--;
 						}
 						T += Indentation() + "end";
@@ -247,7 +247,7 @@ namespace XCD_Compiler
 						cC += 2;
 						Indent++;
 						cS++;
-						string Q = Decompile1();
+						string Q = DecompileBlock();
 						int pos = Q.LastIndexOf('\n') + 1;
 						T += " step " + Q.Substring(pos) + "\r\n";
 						T += Q.Substring(0, pos);
@@ -259,7 +259,7 @@ namespace XCD_Compiler
 						cC++;
 						Indent++;
 						cS++;
-						T += Decompile1();
+						T += DecompileBlock();
 						Indent--;
 						T += Indentation() + "end";
 						break;
@@ -291,7 +291,7 @@ namespace XCD_Compiler
                 Const = BitConverter.ToInt16(Code, 12);
                 Indent = 0;
                 cS = 1;
-                string S = Decompile1();
+                string S = DecompileBlock();
                 string P = AppDomain.CurrentDomain.BaseDirectory + "Decompile" + (Id).ToString(CultureInfo.InvariantCulture) + ".dcp";
                 using (SW = new StreamWriter(P))
                 {
