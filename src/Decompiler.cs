@@ -133,7 +133,7 @@ namespace XCD_Compiler
 		}
 		private static PartialExpr Pair(PartialExpr Left)
 		{
-			PartialExpr Left2, Right = Term();
+			PartialExpr Op, Right = Term();
 			while (IsTerm() || Right.ParCount > 0)
 			{
 				if (Right.ParCount > 0)
@@ -149,25 +149,25 @@ namespace XCD_Compiler
 				}
 				Right = Pair(Right);
 			}
-			Left2 = GetBinaryOp();
-			if (Left2.Rank >= 0)
+			Op = GetBinaryOp();
+			if (Op.Rank >= 0)
 			{
-				if (Left.Rank < Left2.Rank)
+				if (Left.Rank < Op.Rank)
 				{
 					Left.Expr = '(' + Left.Expr + ')';
 				}
-				if (Right.Rank <= Left2.Rank)
+				if (Right.Rank <= Op.Rank)
 				{
 					Right.Expr = '(' + Right.Expr + ')';
 				}
-				Left2.Expr = Left.Expr + Left2.Expr + Right.Expr;
+				Op.Expr = Left.Expr + Op.Expr + Right.Expr;
 			}
 			else
 			{
-				Left2.Expr = Left.Expr;
-				if (Right.Expr!="") Left2.Expr += ","+Right.Expr;
+				Op.Expr = Left.Expr;
+				if (Right.Expr!="") Op.Expr += ","+Right.Expr;
 			}
-			return Left2;
+			return Op;
 		}
 		private static string Expression()
 		{
