@@ -292,7 +292,7 @@ namespace XCD_Compiler
                 Indent = 0;
                 cS = 1;
                 string S = DecompileBlock();
-                string P = AppDomain.CurrentDomain.BaseDirectory + "Decompile" + (Id).ToString(CultureInfo.InvariantCulture) + ".dcp";
+                string P = AppDomain.CurrentDomain.BaseDirectory + "Decompile" + Id.ToString(CultureInfo.InvariantCulture) + ".dcp";
                 using (SW = new StreamWriter(P))
                 {
                     SW.Write(S);
